@@ -1,0 +1,39 @@
+using System.Windows.Forms;
+using System.IO;
+
+namespace CommonLib
+{
+	public class PathConf
+	{
+		public static string adir;
+		public static string tdir;
+		public static string cdir;
+		public static string curl;
+		public static string mutex;
+		public static string param;
+		public static string commonlog;
+		public static string clengthlog;
+
+		/// <summary>
+		/// Runs once on first access; any exception here leaves PathConf unusable for the process
+		/// lifetime.
+		/// </summary>
+		static PathConf()
+		{
+			adir     = Application.StartupPath;
+			tdir     = Path.Combine(adir, "temp");
+			if( !Directory.Exists(tdir) )	Directory.CreateDirectory(tdir);
+			
+			// The config file must hold at least two lines: the data folder then the server
+			// address; fewer lines throw IndexOutOfRangeException inside the static constructor.
+			string[] tmp = File.ReadAllLines( Path.Combine(adir, "datadir.conf") );
+			cdir = Path.Combine( adir, tmp[0] );
+			curl = tmp[1];
+
+			mutex = Path.Combine(tdir, "convert.mutex");
+			param = Path.Combine(tdir, "param.xml");
+			commonlog = Path.Combine(tdir, "common.log");
+			clengthlog = Path.Combine(tdir, "common-length.log");
+		}
+	}
+}
