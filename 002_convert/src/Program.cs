@@ -22,6 +22,7 @@ namespace convert
 		
 		static void Main()
 		{
+			Console.OutputEncoding = sjis;
 			var start = false;
 			var q = HttpUtility.ParseQueryString (Environment.GetEnvironmentVariable("QUERY_STRING"), sjis);
 			var path = (string)null;
@@ -60,10 +61,10 @@ namespace convert
 					if (!Directory.Exists(outdir)) Directory.CreateDirectory (outdir);
 
 					// conv param to xml
-					var para = new ConvParam ((int)vb, (int)ab, (int)fps, convmut, outdir, file);
+					var para = new CommonLib.ConvParam ((int)vb, (int)ab, (int)fps, convmut, outdir, file);
 					File.Delete (PathConf.param);
 					using (var stream = File.OpenWrite (PathConf.param)) {
-						new XmlSerializer(typeof(ConvParam)).Serialize (stream, para);
+						new XmlSerializer(typeof(CommonLib.ConvParam)).Serialize (stream, para);
 					}
 					
 					// execute convertbg

@@ -11,6 +11,7 @@ namespace FMCGI
 
         static void Main(string[] args)
         {
+            Console.OutputEncoding = sjis;
             string path;
 
             if (args.Length == 1) {
