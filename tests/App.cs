@@ -22,13 +22,13 @@ namespace Tests
 
         public static string Hex(string path) => BitConverter.ToString(Encoding.UTF8.GetBytes(path));
 
-        /// <summary>Runs <c>mono Dir/exe [arg]</c> with QUERY_STRING set and returns the page, read as Shift_JIS.</summary>
-        public string Cgi(string exe, string query = "", string arg = null)
+        /// <summary>Runs <c>mono Dir/exe [arg]</c>, with QUERY_STRING where a query is given, and returns the page, read as Shift_JIS.</summary>
+        public string Cgi(string exe, string query = null, string arg = null)
         {
             var psi = new ProcessStartInfo("mono") { RedirectStandardOutput = true };
             psi.ArgumentList.Add(Path.Combine(Dir, exe));
             if (arg != null) psi.ArgumentList.Add(arg);
-            psi.Environment["QUERY_STRING"] = query;
+            if (query != null) psi.Environment["QUERY_STRING"] = query;
             psi.Environment["XDG_DATA_HOME"] = Path.Combine(Dir, "home");
             using var p = Process.Start(psi);
             var page = new MemoryStream();

@@ -24,7 +24,7 @@ namespace convert
 		{
 			Console.OutputEncoding = sjis;
 			var start = false;
-			var q = HttpUtility.ParseQueryString (Environment.GetEnvironmentVariable("QUERY_STRING"), sjis);
+			var q = HttpUtility.ParseQueryString (Environment.GetEnvironmentVariable("QUERY_STRING") ?? "", sjis);
 			var path = (string)null;
 			if (q.Get("path") != null) {
 				path = decode (q["path"]);
