@@ -32,7 +32,7 @@ namespace convertbg
             StartWaitProcess(Path.Combine(PathConf.adir, "bat/GetDuration.bat"), "\"" + param.Input + "\" \"" + tmpFile + "\"");
             
             TimeSpan dur = new TimeSpan();
-            foreach (string line in File.ReadAllLines(Path.Combine(PathConf.tdir, "a.txt")))
+            foreach (string line in File.ReadAllLines(tmpFile))
             {
                 if (!re.IsMatch(line)) continue;
                 Match m = re.Match(line);
