@@ -56,7 +56,7 @@ namespace Tests
             WaitFor(() => File.Exists(log) && Regex.IsMatch(File.ReadAllText(log), "frame=.*\n$"));
 
             var page = app.Cgi("convert.exe", path);
-            Assert.Matches(@"<p>\d+\.\d\d %\[#+(&nbsp;)+\]<br />\d\d:\d\d:\d\d/00:10:00\( +\d+kb\)</p>", page);
+            Assert.Matches(@"<p>\d+\.\d\d %\[#+(&nbsp;)+\]<br />\d\d:\d\d:\d\d(\.\d+)?/00:10:00\( +\d+kb\)</p>", page);
             app.Cgi("convert.exe", path + "&aandv=0&ab=0&vb=0&fps=0" + ConvertTests.Button("中止(#)"));
             WaitFor(() => !Running(app));
             Thread.Sleep(500);
