@@ -44,6 +44,11 @@ namespace Tests
                 App.Exec("ffmpeg", "-v", "error", "-i", segment, "-f", "null", "-");
                 Assert.Contains("/1000-64-15/" + Path.GetFileName(segment) + "'>" + Path.GetFileNameWithoutExtension(segment) + "</a>", page);
             }
+
+            var log = Path.Combine(app.Dir, "temp", "common.log");
+            File.Delete(log);
+            app.Cgi("convert.exe", path + "&aandv=0&ab=64&vb=1000&fps=0" + ConvertTests.Button("変換(6)"));
+            WaitFor(() => File.Exists(log) && !Running(app));
         }
 
         [Fact]
@@ -56,7 +61,7 @@ namespace Tests
             WaitFor(() => File.Exists(log) && Regex.IsMatch(File.ReadAllText(log), "frame=.*\n$"));
 
             var page = app.Cgi("convert.exe", path);
-            Assert.Matches(@"<p>\d+\.\d\d %\[#+(&nbsp;)+\]<br />\d\d:\d\d:\d\d(\.\d+)?/00:10:00\( +\d+kb\)</p>", page);
+            Assert.Matches(@"<p>\d+\.\d\d %\[#*(&nbsp;)+\]<br />\d\d:\d\d:\d\d(\.\d+)?/00:10:00\( +\d+kb\)</p>", page);
             app.Cgi("convert.exe", path + "&aandv=0&ab=0&vb=0&fps=0" + ConvertTests.Button("中止(#)"));
             WaitFor(() => !Running(app));
             Thread.Sleep(500);

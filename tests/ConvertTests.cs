@@ -18,7 +18,7 @@ namespace Tests
 
         static string Video(App app)
         {
-            var video = Path.Combine(app.Dir, "動画 テスト.mp4");
+            var video = Path.Combine(app.Dir, "動画 <テスト>.mp4");
             File.WriteAllText(video, "video");
             return video;
         }
@@ -29,7 +29,7 @@ namespace Tests
             using var app = new App();
             var video = Video(app);
             var page = app.Cgi("convert.exe", "path=" + App.Hex(video));
-            Assert.Contains("<title>動画 テスト.mp4</title>", page);
+            Assert.Contains("<title>動画 &lt;テスト&gt;.mp4</title>", page);
             Assert.Equal("video", File.ReadAllText(Path.Combine(app.Dir, "data", Key(video))));
             Assert.Contains("現在変換中のﾌｧｲﾙはありません。", page);
             Assert.Contains("この動画はまだ変換されていません。", page);
@@ -41,12 +41,18 @@ namespace Tests
         }
 
         [Fact]
-        public void NoPathGivesError400()
+        public void NoPathOrOneOutsideRootDirGivesError400()
         {
             using var app = new App();
             var page = app.Cgi("convert.exe");
             Assert.Contains("<title>Error 400</title>", page);
             Assert.Contains("ファイルが指定されてないみたいです。", page);
+
+            var config = Path.Combine(app.Dir, "convert.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<value>/</value>", "<value>" + app.Dir + "/data</value>"));
+            page = app.Cgi("convert.exe", "path=" + App.Hex(Path.Combine(app.Dir, "datadir.conf")));
+            Assert.Contains("<title>Error 400</title>", page);
+            Assert.False(Directory.Exists(Path.Combine(app.Dir, "data", Key(Path.Combine(app.Dir, "datadir.conf")))));
         }
 
         [Fact]
@@ -78,7 +84,7 @@ namespace Tests
             var page = app.Cgi("convert.exe", "path=" + App.Hex(video));
             var url = "http://127.0.0.1:" + port + "/data/" + Key(video) + ".converted/64-40-15/001.3g2";
             Assert.Contains("<h4>64-40-15</h4>", page);
-            Assert.Contains("<a href='" + url + "'>001</a> (11bytes) 動画 テスト.mp4", page);
+            Assert.Contains("<a href='" + url + "'>001</a> (11bytes) 動画 &lt;テスト&gt;.mp4", page);
 
             using var server = Process.Start("mini_httpd", new[] { "-D", "-h", "127.0.0.1", "-p", port.ToString(), "-d", app.Dir, "-c", "**.exe", "-u", Environment.UserName });
             try

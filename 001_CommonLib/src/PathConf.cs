@@ -35,5 +35,14 @@ namespace CommonLib
 			commonlog = Path.Combine(tdir, "common.log");
 			clengthlog = Path.Combine(tdir, "common-length.log");
 		}
+
+		/// <summary>
+		/// Whether path is root or lies inside it, once both are made full paths.
+		/// </summary>
+		public static bool IsUnder(string path, string root)
+		{
+			root = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			return (Path.GetFullPath(path) + Path.DirectorySeparatorChar).StartsWith(root, System.StringComparison.Ordinal);
+		}
 	}
 }

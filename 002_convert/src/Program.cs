@@ -28,13 +28,17 @@ namespace convert
 			var path = (string)null;
 			if (q.Get("path") != null) {
 				path = decode (q["path"]);
+				if (!PathConf.IsUnder(path, Properties.Settings.Default.ROOTDIR)) {
+					DieError400();
+					return;
+				}
 			} else {
 				DieError400();
 				return;
 			}
 			
 			Console.WriteLine ("Content-Type:text/html;charset=shift_jis\n");
-			Console.WriteLine(Properties.Resources.Header, Path.GetFileName(path), q["path"], DateTime.Now.Ticks);
+			Console.WriteLine(Properties.Resources.Header, HttpUtility.HtmlEncode(Path.GetFileName(path)), HttpUtility.HtmlEncode(q["path"]), DateTime.Now.Ticks);
 			
 			var key = BitConverter.ToString(sha.ComputeHash(sjis.GetBytes(path))).Replace("-", "");
 			var file = Path.GetFileName(path);
@@ -101,7 +105,7 @@ namespace convert
 					var parcent = (double)(convlength.Ticks + prevlength.Ticks) / length.Ticks;
 					var size = match.Groups["size"].Value;
 					
-					Console.WriteLine("<p>{4}</p><p>{0:P}[{5}]<br />{1}/{2}({3}kb)</p>", parcent, convlength+prevlength, length, size, file, CreateBar(parcent));
+					Console.WriteLine("<p>{4}</p><p>{0:P}[{5}]<br />{1}/{2}({3}kb)</p>", parcent, convlength+prevlength, length, size, HttpUtility.HtmlEncode(file), CreateBar(parcent));
 				}
 				else if (match2.Success) {
 					lines = File.ReadAllLines (PathConf.clengthlog);
@@ -111,14 +115,14 @@ namespace convert
 
 					var parcent = (double)(convlength.Ticks + prevlength.Ticks) / length.Ticks;
 					var size = match2.Groups["size"].Value;
-					Console.WriteLine("<p>{4}</p><p>{0:P}<br />{1}/{2}({3}kb)</p>", parcent, convlength+prevlength, length, size, file);
+					Console.WriteLine("<p>{4}</p><p>{0:P}<br />{1}/{2}({3}kb)</p>", parcent, convlength+prevlength, length, size, HttpUtility.HtmlEncode(file));
 				} else {
 					Console.WriteLine ("<p>解析できないので自分で見てください。<br />{0}</p>", lastline);
 				}
-				Console.WriteLine(Properties.Resources.CancelForm, q[0]);
+				Console.WriteLine(Properties.Resources.CancelForm, HttpUtility.HtmlEncode(q[0]));
 			} else {
 				if (start) {
-					Console.WriteLine ("<p>変換を開始しました。<br />{0}</p>", file);
+					Console.WriteLine ("<p>変換を開始しました。<br />{0}</p>", HttpUtility.HtmlEncode(file));
 				} else {
 					Console.WriteLine ("<p>現在変換中のﾌｧｲﾙはありません。</p>");
 				}
@@ -141,7 +145,7 @@ namespace convert
 						                   string.Format("{0}/{1}.converted/{2}/{3}", PathConf.curl, key, Path.GetFileName(dir), Path.GetFileName(f)),
 						                   Path.GetFileNameWithoutExtension(f),
 						                   new FileInfo(f).Length,
-						                   file
+						                   HttpUtility.HtmlEncode(file)
 						                  );
 					}
 				}
@@ -152,7 +156,7 @@ namespace convert
 
 			Console.WriteLine ("<hr /><a href='#convform' id='#convform' accesskey='3'>#</a><h3>変換設定</h3>");
 			Console.WriteLine (Properties.Resources.ConvertForm,
-			                   q["path"],
+			                   HttpUtility.HtmlEncode(q["path"]),
 			                   (setting.aandv == 0).ToString(),
 			                   (setting.aandv == 1).ToString(),
 			                   (setting.aandv == 2).ToString(),
@@ -187,7 +191,7 @@ namespace convert
 			var mod = (int)(parcent * 20);
 			
 			for (var i = 0; i < 20; i++) {
-				if (i > mod)
+				if (i >= mod)
 					ret += "&nbsp;";
 				else
 					ret += "#";

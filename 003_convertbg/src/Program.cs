@@ -13,7 +13,7 @@ namespace convertbg
     {
         static void Main()
         {
-            ConvParam param = new XmlSerializer(typeof(ConvParam)).Deserialize(File.OpenRead(PathConf.param)) as ConvParam;
+            ConvParam param = new XmlSerializer(typeof(ConvParam)).Deserialize(new MemoryStream(File.ReadAllBytes(PathConf.param))) as ConvParam;
 
             Console.WriteLine("{0}の変換を開始します。", Path.GetFileName(param.Title));
             // The marker file holds the input's file name while converting and is deleted only
@@ -49,7 +49,7 @@ namespace convertbg
 
             TimeSpan passed = new TimeSpan();
             // Each pass writes one segment starting at passed. It stops once less than one second
-            // of the video remains.
+            // of the video remains, or when a pass converts nothing.
             for (int i = 1; passed.TotalSeconds < dur.TotalSeconds - 1; i++)
             {
                 if (File.Exists(Path.Combine(PathConf.tdir, "tmp.3g2"))) StartWaitProcess(Path.Combine(PathConf.adir, "bat/DelTmp.bat"), "");  //retry
@@ -74,6 +74,7 @@ namespace convertbg
                 // TimeSpan counts 10,000,000 ticks per second, so 12.3 s becomes 123,000,000
                 // ticks.
                 if (sec > 0) passed = passed.Add(new TimeSpan((long)(sec * 1e7)));
+                else break;
 
                 //再生時間を更新
                 var past = File.ReadAllLines(PathConf.clengthlog);
@@ -102,6 +103,7 @@ namespace convertbg
             ebs.StartInfo.UseShellExecute = false;
             ebs.Start();
             ebs.WaitForExit();
+            ebs.Dispose();
         }
     }
 }

@@ -60,5 +60,14 @@ namespace convert.Properties {
                 this["ab"] = value;
             }
         }
+        
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("/")]
+        public string ROOTDIR {
+            get {
+                return ((string)(this["ROOTDIR"]));
+            }
+        }
     }
 }
