@@ -9,7 +9,7 @@ dpkg -s $pkgs >/dev/null 2>&1 || {
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $pkgs
 }
-for p in 002_convert 003_convertbg 004_FMCGI; do dotnet build $p; done
+for p in convert convertbg FMCGI; do dotnet build $p; done
 chmod +x app/*.exe
 case "$1" in
 test) dotnet test tests ;;
