@@ -26,9 +26,9 @@ namespace CommonLib
 			
 			// The config file must hold at least two lines: the data folder then the server
 			// address; fewer lines throw IndexOutOfRangeException inside the static constructor.
-			string[] tmp = File.ReadAllLines( Path.Combine(adir, "datadir.conf") );
-			cdir = Path.Combine( adir, tmp[0] );
-			curl = tmp[1];
+			string[] lines = File.ReadAllLines( Path.Combine(adir, "datadir.conf") );
+			cdir = Path.Combine( adir, lines[0] );
+			curl = lines[1];
 
 			mutex = Path.Combine(tdir, "convert.mutex");
 			param = Path.Combine(tdir, "param.xml");

@@ -42,15 +42,15 @@ namespace convert
 			
 			var key = BitConverter.ToString(sha.ComputeHash(sjis.GetBytes(path))).Replace("-", "");
 			var file = Path.GetFileName(path);
-			var convmut = Path.Combine (PathConf.cdir, key);
+			var input = Path.Combine (PathConf.cdir, key);
 			var tmplog = Path.Combine (PathConf.tdir, "tmp.log");
 			var convdir = Path.Combine (PathConf.cdir, key + ".converted");
 
 			var setting = Properties.Settings.Default;
 
 			// 最初のページ表示
-			if (!File.Exists(convmut)) {
-				File.Copy(path, convmut);
+			if (!File.Exists(input)) {
+				File.Copy(path, input);
 			}
 
 			if (q.Get("btn") != null) {
@@ -65,7 +65,7 @@ namespace convert
 					if (!Directory.Exists(outdir)) Directory.CreateDirectory (outdir);
 
 					// conv param to xml
-					var para = new CommonLib.ConvParam ((int)vb, (int)ab, (int)fps, convmut, outdir, file);
+					var para = new CommonLib.ConvParam ((int)vb, (int)ab, (int)fps, input, outdir, file);
 					File.Delete (PathConf.param);
 					using (var stream = File.OpenWrite (PathConf.param)) {
 						new XmlSerializer(typeof(CommonLib.ConvParam)).Serialize (stream, para);
@@ -188,10 +188,10 @@ namespace convert
 		private static string CreateBar (double parcent)
 		{
 			var ret = "";
-			var mod = (int)(parcent * 20);
+			var filled = (int)(parcent * 20);
 			
 			for (var i = 0; i < 20; i++) {
-				if (i >= mod)
+				if (i >= filled)
 					ret += "&nbsp;";
 				else
 					ret += "#";

@@ -61,13 +61,13 @@ namespace convertbg
                 StartWaitProcess(bat, string.Format(arg, param.Input, param.Vb, param.Ab, param.Fps, passed.TotalSeconds, 0, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Path.Combine(param.Output, i.ToString("000") + ".3g2")));
 
                 double sec = 0;
-                Regex set = new Regex("time=(?<sec>\\d+\\.\\d)");
+                Regex timeRegex = new Regex("time=(?<sec>\\d+\\.\\d)");
                 // The log is read backwards so that the last reported time, the segment's final
                 // length, is used.
                 foreach (string line in File.ReadAllLines(PathConf.commonlog).Reverse())
                 {
-                    if (!set.IsMatch(line)) continue;
-                    Match m = set.Match(line);
+                    if (!timeRegex.IsMatch(line)) continue;
+                    Match m = timeRegex.Match(line);
                     sec = Double.Parse(m.Groups["sec"].Value);
                     break;
                 }
@@ -96,14 +96,14 @@ namespace convertbg
         /// </summary>
         static void StartWaitProcess(string file, string arg)
         {
-            Process ebs = new Process();
-            ebs.StartInfo.FileName = file;
-            ebs.StartInfo.Arguments = arg;
-            ebs.StartInfo.CreateNoWindow = true;
-            ebs.StartInfo.UseShellExecute = false;
-            ebs.Start();
-            ebs.WaitForExit();
-            ebs.Dispose();
+            Process process = new Process();
+            process.StartInfo.FileName = file;
+            process.StartInfo.Arguments = arg;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.UseShellExecute = false;
+            process.Start();
+            process.WaitForExit();
+            process.Dispose();
         }
     }
 }
