@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Xml.Serialization;
 using CommonLib;
-using convert;
 
 namespace convert
 {
@@ -25,7 +24,7 @@ namespace convert
 			Console.OutputEncoding = sjis;
 			var start = false;
 			var q = HttpUtility.ParseQueryString (Environment.GetEnvironmentVariable("QUERY_STRING") ?? "", sjis);
-			var path = (string)null;
+			string path = null;
 			if (q.Get("path") != null) {
 				path = decode (q["path"]);
 				if (!PathConf.IsUnder(path, Properties.Settings.Default.ROOTDIR)) {
@@ -100,7 +99,7 @@ namespace convert
 					lines = File.ReadAllLines (PathConf.clengthlog);
 					var length = TimeSpan.Parse (lines[0]);
 					var prevlength = (lines.Length == 2) ? TimeSpan.Parse(lines[1]) : new TimeSpan ();
-					var convlength = new TimeSpan((long)double.Parse(match.Groups["time"].Value) * 10000000L);
+					var convlength = new TimeSpan((long)double.Parse(match.Groups["time"].Value) * TimeSpan.TicksPerSecond);
 
 					var parcent = (double)(convlength.Ticks + prevlength.Ticks) / length.Ticks;
 					var size = match.Groups["size"].Value;
@@ -111,7 +110,7 @@ namespace convert
 					lines = File.ReadAllLines (PathConf.clengthlog);
 					var length = TimeSpan.Parse (lines[0]);
 					var prevlength = (lines.Length == 2) ? TimeSpan.Parse(lines[1]) : new TimeSpan ();
-					var convlength = new TimeSpan((long)double.Parse(match2.Groups["time"].Value) * 10000000L);
+					var convlength = new TimeSpan((long)double.Parse(match2.Groups["time"].Value) * TimeSpan.TicksPerSecond);
 
 					var parcent = (double)(convlength.Ticks + prevlength.Ticks) / length.Ticks;
 					var size = match2.Groups["size"].Value;

@@ -73,7 +73,7 @@ namespace convertbg
                 }
                 // TimeSpan counts 10,000,000 ticks per second, so 12.3 s becomes 123,000,000
                 // ticks.
-                if (sec > 0) passed = passed.Add(new TimeSpan((long)(sec * 1e7)));
+                if (sec > 0) passed = passed.Add(new TimeSpan((long)(sec * TimeSpan.TicksPerSecond)));
                 else break;
 
                 //再生時間を更新
@@ -83,8 +83,7 @@ namespace convertbg
                 // line is the total converted so far.
                 if (past.Length == 2) olddur = TimeSpan.Parse(past[1]);
 
-                TimeSpan newdur = olddur;
-                newdur = newdur.Add(new TimeSpan((long)(sec * 1e7)));
+                TimeSpan newdur = olddur.Add(new TimeSpan((long)(sec * TimeSpan.TicksPerSecond)));
                 File.WriteAllLines(PathConf.clengthlog, new string[] { dur.ToString(), newdur.ToString() });
             }
 
